@@ -1,0 +1,9 @@
+namespace belbeNex.Containers
+{
+    /// <summary>
+    /// The user that GetUserEventArgs carries; no member of it is read yet.
+    /// </summary>
+    public class User
+    {
+    }
+}
