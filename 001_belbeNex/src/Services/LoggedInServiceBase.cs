@@ -12,7 +12,7 @@ namespace belbeNex.Services
         /// Copies the cookies into the request's container for the request's own host; the cookies
         /// read from the web view carry no domain. A null collection adds nothing.
         /// </summary>
-        protected void SetCookiesInRequest(HttpWebRequest request, ICollection<Cookie> cookies)
+        protected internal static void SetCookiesInRequest(HttpWebRequest request, ICollection<Cookie> cookies)
         {
             if (cookies == null)
             {

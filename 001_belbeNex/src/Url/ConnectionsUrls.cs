@@ -85,5 +85,69 @@ namespace belbeNex.Url
         {
             return PortalUrl + "app/SetupSuccessful.aspx?serial=" + serialNumber;
         }
+
+        public static string GetUrlForLogin()
+        {
+            return PortalUrl + "api/account/login";
+        }
+
+        public static string GetUrlForLogout()
+        {
+            return PortalUrl + "api/account/logout";
+        }
+
+        public static string GetUrlForSignUp()
+        {
+            return PortalUrl + "api/account/register";
+        }
+
+        public static string GetUrlForResetPassword()
+        {
+            return PortalUrl + "api/account/resetpassword";
+        }
+
+        public static string GetUrlForOauthToken()
+        {
+            return PortalUrl + "api/account/oauth";
+        }
+
+        public static string GetUrlForSwitchState(string meterId)
+        {
+            return PortalUrl + "api/devices/" + meterId + "/switch";
+        }
+
+        public static string GetUrlForPushNotificationDeviceId()
+        {
+            return PortalUrl + "api/push/devices";
+        }
+
+        public static string GetUrlForPushNotifications()
+        {
+            return PortalUrl + "api/push/notifications";
+        }
+
+        public static string GetUrlForCheckSerialNumber()
+        {
+            return PortalUrl + "api/registration";
+        }
+
+        public static string GetUrlForIsDeviceRegistered(string serialNumber)
+        {
+            return PortalUrl + "api/registration/" + Uri.EscapeDataString(serialNumber);
+        }
+
+        public static string GetUrlForChartData(Guid meterId, int chartType)
+        {
+            return PortalUrl + "api/chart/" + meterId + "?type=" + chartType;
+        }
+
+        /// <summary>
+        /// The device in access-point mode answers at the BELBENEX_DEVICE_URL setting; without it
+        /// there is no URL and the request fails.
+        /// </summary>
+        public static string GetUrlForDeviceWiFiSettings()
+        {
+            return Environment.GetEnvironmentVariable("BELBENEX_DEVICE_URL") + "wifi";
+        }
     }
 }
