@@ -86,7 +86,7 @@ namespace belbeNex.Android.Authentication
             // ServerNotReachable.
             if (!e.IsAuthenticated)
             {
-                SendOauthTokenService_Callback(this, new ServerCallEventArgs(belbeNex.Enumerations.ServerCallbackEnum.ServerNotReachable));
+                SendOauthTokenService_Callback(this, new ServerCallEventArgs(belbeNex.Enumerations.ServerCallbackEnum.NoConnection));
                 return;
             }
 

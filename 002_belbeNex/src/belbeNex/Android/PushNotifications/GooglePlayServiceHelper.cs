@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Gms.Common;
-using Android.Preferences;
 using belbeNex.Android.Helper;
 using belbeNex.Android.Viewmodel;
 using belbeNex.Services;
@@ -91,7 +90,7 @@ namespace belbeNex.Android.PushNotifications
                 PushNotificationService pushNotificationService = new PushNotificationService();
                 var cookies = CookieHelper.GetCookiesFromWebView();
                 pushNotificationService.SendPushNotificationDeviceIdToServer(token, cookies,
-                    belbeNex.Enumerations.DeviceTypeEnum.Android);
+                    belbeNex.Enumerations.DeviceTypeEnum.ANDROID);
                 // The id is stored only after the server call returns without throwing. A failed
                 // send leaves the old values in place, so the next check asks for registration
                 // again.

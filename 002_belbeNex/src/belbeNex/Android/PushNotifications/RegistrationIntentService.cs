@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Gms.Gcm;
 using Android.Gms.Iid;
 using Android.OS;
-using Android.Preferences;
 using Android.Support.V4.Content;
 using Android.Util;
 

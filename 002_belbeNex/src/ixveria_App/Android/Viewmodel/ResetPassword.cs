@@ -6,14 +6,14 @@ using Android.Views;
 using Android.Content;
 using Android.Net;
 using System.Runtime;
-using ixveria_App.Android.CustomControls;
+using belbeNex.Android.CustomControls;
 using Android.Support.Design.Widget;
-using ixveria_App.Services;
-using ixveria_App.Events;
-using ixveria_App.Url;
-using ixveria_App.Android.Helper;
+using belbeNex.Services;
+using belbeNex.Events;
+using belbeNex.Url;
+using belbeNex.Android.Helper;
 
-namespace ixveria_App.Android.Viewmodel
+namespace belbeNex.Android.Viewmodel
 {
 	[Activity(Label = "ixveria")]
 	public class ResetPassword : Activity
@@ -78,7 +78,7 @@ namespace ixveria_App.Android.Viewmodel
 
             switch (eventArgs.State)
             {
-                case Enumerations.ServerCallbackEnum.Successful:
+                case belbeNex.Enumerations.ServerCallbackEnum.Sucessfull:
                     var alert = new AlertDialog.Builder(new ContextThemeWrapper(this, Resource.Style.AlertDialogCustom));
                     
                     alert.SetMessage(Resource.String.ResetPassword_Message);
@@ -87,10 +87,10 @@ namespace ixveria_App.Android.Viewmodel
                     alert.SetNeutralButton(Resource.String.Button_Ok, ResetCompleteButtonClick);
                     alert.Show();
                     break;
-                case Enumerations.ServerCallbackEnum.NoConnection:
+                case belbeNex.Enumerations.ServerCallbackEnum.NoConnection:
                     ShowErrorMessage(Resource.String.ErrorDialog_Title, Resource.String.ErrorDialog_No_Connection);
                     break;
-                case Enumerations.ServerCallbackEnum.Error:
+                case belbeNex.Enumerations.ServerCallbackEnum.Failed:
                     ShowErrorMessage(Resource.String.ResetPassword_Dialog_Title, eventArgs.Message);
                     break;
             }

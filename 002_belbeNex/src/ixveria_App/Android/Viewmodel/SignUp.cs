@@ -4,16 +4,16 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using ixveria_App.Android.CustomControls;
-using ixveria_App.Android.Helper;
-using ixveria_App.Events;
-using ixveria_App.Services;
+using belbeNex.Android.CustomControls;
+using belbeNex.Android.Helper;
+using belbeNex.Events;
+using belbeNex.Services;
 using Android.Support.Design.Widget;
-using ixveria_App.Url;
+using belbeNex.Url;
 using System.Runtime;
 using Android.Net;
 
-namespace ixveria_App.Android.Viewmodel
+namespace belbeNex.Android.Viewmodel
 {
     [Activity(Label = "ixveria")]
 	public class SignUp : Activity
@@ -117,7 +117,7 @@ namespace ixveria_App.Android.Viewmodel
 
 			switch (result)
 			{
-				case Enumerations.ServerCallbackEnum.Successful:
+				case belbeNex.Enumerations.ServerCallbackEnum.Sucessfull:
 					var userName = _userNameTextView.Text;
 					var pwd = _passwordTextView.Text;
 
@@ -138,10 +138,10 @@ namespace ixveria_App.Android.Viewmodel
 					alert.SetNeutralButton(Resource.String.Button_Ok, SignUpCompleteButtonClick);
 					alert.Show();
 					break;
-				case Enumerations.ServerCallbackEnum.NoConnection:
+				case belbeNex.Enumerations.ServerCallbackEnum.NoConnection:
 					ShowErrorMessage(Resource.String.ErrorDialog_Title, Resource.String.ErrorDialog_No_Connection);
 					break;
-				case Enumerations.ServerCallbackEnum.Error:
+				case belbeNex.Enumerations.ServerCallbackEnum.Failed:
 					ShowErrorMessage(Resource.String.ResetPassword_Dialog_Title, eventArgs.Message);
 					break;
 			}

@@ -2,7 +2,7 @@ using Android.App;
 using Android.OS;
 using Android.Content;
 
-namespace ixveria_App.Android.Viewmodel
+namespace belbeNex.Android.Viewmodel
 {
     [Activity(Theme ="@style/MyTheme.Splash", MainLauncher = true, NoHistory = true)]
     public class SplashActivity : Activity

@@ -4,12 +4,12 @@ using Android.OS;
 using Android.Widget;
 using Android.Views;
 using Android.Content;
-using ixveria_App.Services;
+using belbeNex.Services;
 using System.Runtime;
 using Android.Webkit;
-using ixveria_App.Events;
+using belbeNex.Events;
 
-namespace ixveria_App.Android.Viewmodel
+namespace belbeNex.Android.Viewmodel
 {
     [Activity(Label = "@string/TermsAndConditions")]
     public class Terms : Activity
@@ -70,7 +70,7 @@ namespace ixveria_App.Android.Viewmodel
             {
                 _progressDialog.Hide();
 
-                if (apiEventArgs.State == Enumerations.ServerCallbackEnum.Successful)
+                if (apiEventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Sucessfull)
                 {
                     if (apiEventArgs.Result == true)
                     {
@@ -83,7 +83,7 @@ namespace ixveria_App.Android.Viewmodel
                         ShowErrorMessage(Resources.GetString(Resource.String.ErrorDialog_Title), Resources.GetString(Resource.String.ErrorDialog_No_Connection));
                     }
                 }
-                else if (apiEventArgs.State == Enumerations.ServerCallbackEnum.NoConnection)
+                else if (apiEventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.NoConnection)
                 {
                     ShowErrorMessage(Resources.GetString(Resource.String.ErrorDialog_Title), Resources.GetString(Resource.String.ErrorDialog_No_Connection));
                 }

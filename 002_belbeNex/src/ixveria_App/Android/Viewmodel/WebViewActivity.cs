@@ -9,28 +9,25 @@ using Android.Util;
 using Android.Webkit;
 using Android.Widget;
 using System.IO;
-using ixveria_App.Android.Viewmodel.AddConnectDevice;
+using belbeNex.Android.Viewmodel.AddConnectDevice;
 using System.Linq;
 using ZXing.Mobile;
-using ixveria_App.Url;
+using belbeNex.Url;
 using System.Collections.Generic;
-using ixveria_App.Android.Helper;
-using ixveria_App.Services;
+using belbeNex.Android.Helper;
+using belbeNex.Services;
 using Java.Util;
-using ixveria_App.Containers;
-using ixveria_App.Events;
+using belbeNex.Containers;
+using belbeNex.Events;
 using System.Runtime;
-using ixveria_App.Android.CustomControls;
+using belbeNex.Android.CustomControls;
 using Android.Content.PM;
 using Android.Gms.Gcm;
-using Java.IO;
-using ixveria_App.Android.PushNotifications;
-using Android.Preferences;
+using belbeNex.Android.PushNotifications;
 using Android.Gms.Common;
-using Android.App.Usage;
 using Android.Views;
 
-namespace ixveria_App.Android.Viewmodel
+namespace belbeNex.Android.Viewmodel
 {
     [Activity(Label = "ixveria")]
     public class WebViewActivity : BaseActivity
@@ -105,7 +102,7 @@ namespace ixveria_App.Android.Viewmodel
                 // If Device wasn t registered before (regid empty) send device to Google Play Services Server and register it
                 if (string.IsNullOrEmpty(regid))         
                 {
-                    var googlePlayServiceIntent = new Intent(this, typeof(ixveria_App.Android.PushNotifications.RegistrationIntentService));
+                    var googlePlayServiceIntent = new Intent(this, typeof(belbeNex.Android.PushNotifications.RegistrationIntentService));
                     StartService(googlePlayServiceIntent);
                 }
             }
@@ -333,7 +330,7 @@ namespace ixveria_App.Android.Viewmodel
                     {
                         //send login info back to login screen, because if back is pressed in login screen the application will exit
                         Intent data = new Intent();
-                        SetResult(ixveria_App.Android.ResultCode.BackButtonClicked, data);
+                        SetResult(belbeNex.Android.ResultCode.BackButtonClicked, data);
                         this.Finish();
                     }
                     else if (filename.StartsWith("eventactions"))
@@ -351,7 +348,7 @@ namespace ixveria_App.Android.Viewmodel
                     else if (filename.StartsWith("mbusgateway") || filename.StartsWith("rs485gateway"))
                     {
                         Intent data = new Intent();
-                        SetResult(ixveria_App.Android.ResultCode.BackButtonClicked, data);
+                        SetResult(belbeNex.Android.ResultCode.BackButtonClicked, data);
                         this.Finish();
                     }
                     else if (webView.CanGoBack())
@@ -417,7 +414,7 @@ namespace ixveria_App.Android.Viewmodel
             this.DeleteUserNamePwdData();
 
             Intent data = new Intent();
-            SetResult(ixveria_App.Android.ResultCode.LogoutApp, data);
+            SetResult(belbeNex.Android.ResultCode.LogoutApp, data);
             this.Finish();
         }
 

@@ -3,14 +3,12 @@ using Android.App;
 using Android.OS;
 using Android.Content;
 using Android.Widget;
-using Android.Preferences;
 
 using Android.Views;
 using belbeNex;
 using belbeNex.Services;
 using belbeNex.Events;
 using ZXing.Mobile;
-using belbeNex.Data;
 using Android.Graphics;
 using System.Timers;
 using static Android.Views.View;
@@ -43,10 +41,10 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
             mobileButton.Click += MobileButton_Click;
 
             // The service is built with the web view's cookies so its calls carry the user's
-            // session; nothing in this class starts a request, so the callback only fires if one
-            // is started elsewhere.
+            // session; it asks for the device by the serial's digits before any "-".
             getAdditionalDeviceInformationService = new GetAdditionalDeviceInformationService(CookieHelper.GetCookiesFromWebView());
             getAdditionalDeviceInformationService.AdditionalDeviceInformationallback += GetAdditionalDeviceInformationService_AdditionalDeviceInformationallback;
+            getAdditionalDeviceInformationService.GetAdditionalDeviceInformation(long.Parse(SetupIxveRiaDeviceService.DeviceSerialNumber.Split('-')[0]));
 
             // Phones are locked to portrait; tablets keep free rotation.
             if (!Resources.GetBoolean(Resource.Boolean.isTablet))
@@ -68,7 +66,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
         /// </summary>
         private void GetAdditionalDeviceInformationService_AdditionalDeviceInformationallback(object sender, GetAdditionalDeviceInformationEventArgs eventArgs)
         {
-            if (eventArgs.State == ServerCallbackEnum.Ok)
+            if (eventArgs.State == ServerCallbackEnum.Sucessfull)
             {
                 if (eventArgs.AdditionalDeviceInformation == null || eventArgs.AdditionalDeviceInformation.IsConnectedOverWiFi() == false)
                 {
@@ -115,7 +113,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
         {
             // No registration result counts the same as First: both go to the press-button screen.
             // Any other result goes to the long wait screen.
-            if (!SetupIxveRiaDeviceService.StartRegistrationResult.HasValue || SetupIxveRiaDeviceService.StartRegistrationResult.Value == StartRegistrationResult.First){
+            if (!SetupIxveRiaDeviceService.StartRegistrationResult.HasValue || SetupIxveRiaDeviceService.StartRegistrationResult.Value == StartRegistrationResult.DeviceRegistrationStartedWaitForAction){
                 Intent nextPage = new Intent(this, typeof(AddConnectDeviceMobilePressButton));
                 StartActivity(nextPage);
 

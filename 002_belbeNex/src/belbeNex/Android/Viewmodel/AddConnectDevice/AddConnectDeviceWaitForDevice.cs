@@ -497,7 +497,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
             if (isConnectedToIxveRiaWifi)
                 return;
 
-            if (connectToWiFiResult == ConnectToWiFiResult.WifiConnected)
+            if (connectToWiFiResult == ConnectToWiFiResult.ConnectionOk)
             {
                 OnSendSettingsToDevice();
             }
@@ -573,7 +573,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
             ConnectToPreviousWifiNetwork();
             ixveRiaWifiManager.ClearNetworkBinding();
 
-            if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Ok)
+            if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Sucessfull)
             {
                 wifiStatusTextView.SetText(R.String.ui_WifiConnectedCheckChange);
 
@@ -583,7 +583,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                 isDeviceRegistredService.Callback += OnRegistrationCallback;
                 isDeviceRegistredService.Start(SetupIxveRiaDeviceService.FullDeviceSerialNumber, CookieHelper.GetCookiesFromWebView());
             }
-            else if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Nok)
+            else if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Failed)
             {
                 ShowTimeoutErrorMessageBox();
             }
@@ -596,7 +596,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
 
         void RegistrationCallback(ServerCallEventArgs eventArgs)
         {
-            if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Ok)
+            if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Sucessfull)
             {
                 SetupIxveRiaDeviceService.AreWiFiSettingsOk = true;
                 SetupIxveRiaDeviceService.IsNewDeviceInstalled = true;
@@ -605,7 +605,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                 intent.AddFlags(ActivityFlags.ClearTop);
                 StartActivity(intent);
             }
-            else if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Nok)
+            else if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Failed)
             {
                 // Both branches show the same dialog.
                 if (isNfcProvisioning)

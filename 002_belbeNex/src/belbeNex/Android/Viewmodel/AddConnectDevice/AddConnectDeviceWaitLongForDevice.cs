@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Support.V4.OS;
 using Android.Views;
 using Android.Widget;
 using belbeNex.Android.CustomControls;
@@ -72,7 +71,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
         {
             // Nok means not registered yet, so polling starts again with no limit on retries. Any
             // other state is treated as a lost connection.
-            if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Ok)
+            if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Sucessfull)
             {
                 SetupIxveRiaDeviceService.AreWiFiSettingsOk = true;
                 SetupIxveRiaDeviceService.IsNewDeviceInstalled = true;
@@ -81,7 +80,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                 intent.AddFlags(ActivityFlags.ClearTop);
                 StartActivity(intent);
             }
-            else if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Nok)
+            else if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Failed)
             {
                 //Keep Trying
                 isDeviceRegistredService.Start(

@@ -3,14 +3,12 @@ using Android.App;
 using Android.OS;
 using Android.Content;
 using Android.Widget;
-using Android.Preferences;
 
 using Android.Views;
 using belbeNex;
 using belbeNex.Services;
 using belbeNex.Events;
 using ZXing.Mobile;
-using belbeNex.Data;
 using Android.Graphics;
 using System.Timers;
 using belbeNex.Android.Helper;
@@ -99,7 +97,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
             // Any state besides these three only hides the dialog and shows nothing.
             switch (eventArgs.State)
             {
-                case ServerCallbackEnum.Ok:
+                case ServerCallbackEnum.Sucessfull:
                 {
                         // Stored only on Ok; the connection type screen uses it to choose between
                         // the mobile flows.
@@ -112,7 +110,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                         ShowNoConnectionError();
                         break;
                 }
-                case ServerCallbackEnum.Error:
+                case ServerCallbackEnum.Failed:
                 {
                         ShowSerialNumberError();
                         break;
