@@ -136,7 +136,7 @@ namespace Android.StandIn
                     var all = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => a.GetTypes()).Where(t => typeof(View).IsAssignableFrom(t)).ToList();
                     type = name.Contains('.')
                         ? all.First(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))
-                        : all.First(t => t.Name == name && (t.Namespace == "Android.Widget" || t.Namespace == "Android.Views"));
+                        : all.First(t => t.Name == name && (t.Namespace == "Android.Widget" || t.Namespace == "Android.Webkit" || t.Namespace == "Android.Views"));
                     types[name] = type;
                 }
                 return type;

@@ -444,9 +444,13 @@ namespace Android.Support.Design.Widget
 
         public static Snackbar Make(Android.Views.View view, string text, int duration) => new Snackbar { text = text };
 
+        /// <summary>
+        /// Shown for about three seconds, as a long snackbar is.
+        /// </summary>
         public void Show()
         {
             Phone.Snackbar = text;
+            Phone.PostDelayed(() => { if (Phone.Snackbar == text) Phone.Snackbar = null; }, 3000);
         }
     }
 }

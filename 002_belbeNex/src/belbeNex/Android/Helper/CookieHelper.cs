@@ -24,7 +24,7 @@ namespace belbeNex.Android.Helper
             }
             try
             {
-                Uri url = new Uri("https://www.meterportal.example/");
+                Uri url = new Uri(belbeNex.Url.ConnectionsUrls.PortalUrl);
                 string cookies = cookieManager.GetCookie(url.Host);
                 if (cookies == null)
                 {
