@@ -9,7 +9,7 @@ dotnet build -v q -nologo example/example.csproj >/dev/null
 export LANG="${LANG:-en_US.UTF-8}"
 export BELBENEX_PORTAL_URL="http://127.0.0.1:$port/"
 export BELBENEX_DEVICE_URL="${BELBENEX_PORTAL_URL}device/"
-export BELBENEX_WIFI_NETWORKS="${BELBENEX_WIFI_NETWORKS:-Home:WPA2:secret123;Cafe:Open::5180:-65;ixveria_9312348:Open::2412:-40}"
+export BELBENEX_WIFI_NETWORKS="${BELBENEX_WIFI_NETWORKS:-Home:WPA2:secret123;Cafe:Open::5180:-65;ixveria_9312349:Open::2412:-40}"
 dotnet stubs/PortalServer/bin/Debug/net10.0/PortalServer.dll "http://127.0.0.1:$port" &
 server=$!
 trap 'kill $server' EXIT

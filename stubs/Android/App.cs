@@ -288,15 +288,18 @@ namespace Android.App
 
         public void Show()
         {
-            if (!IsShowing)
+            Phone.Run(() =>
             {
-                Phone.Dialogs.Add(this);
-            }
+                if (!IsShowing)
+                {
+                    Phone.Dialogs.Add(this);
+                }
+            });
         }
 
         public void Dismiss()
         {
-            Phone.Dialogs.Remove(this);
+            Phone.Run(() => Phone.Dialogs.Remove(this));
         }
 
         public void Hide()

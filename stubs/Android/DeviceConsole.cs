@@ -1,6 +1,7 @@
 // Stand-in for the phone's screen and touch (see README): prints the foreground screen and reads
 // commands from standard input.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -148,7 +149,7 @@ namespace Android.StandIn
                 var text = new StringBuilder();
                 var activity = Phone.Stack.LastOrDefault();
                 text.AppendLine(activity == null ? "== (no activity: the app is closed)" : "== " + activity.GetType().Name + " \"" + activity.Title + "\"");
-                foreach (var view in activity?.ContentView?.Descendants().Where(v => v.Id != 0 && v.Visibility == ViewStates.Visible) ?? new View[0])
+                foreach (var view in Shown(activity?.ContentView).Where(v => v.Id != 0))
                 {
                     text.AppendLine("  " + Describe(view));
                 }
@@ -173,6 +174,18 @@ namespace Android.StandIn
                 text.AppendLine("  wifi: " + (Android.Net.Wifi.WifiManager.Instance.Connected ?? "(none)"));
                 return text.ToString();
             });
+        }
+
+        /// <summary>
+        /// The view and those below it, leaving out what is hidden or inside something hidden.
+        /// </summary>
+        private static IEnumerable<View> Shown(View view)
+        {
+            if (view == null || view.Visibility != ViewStates.Visible)
+            {
+                return new View[0];
+            }
+            return new[] { view }.Concat(view is ViewGroup group ? group.Children.SelectMany(Shown) : new View[0]);
         }
 
         private static void Line(StringBuilder text, string name, string value)

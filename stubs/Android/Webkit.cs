@@ -169,6 +169,7 @@ namespace Android.Webkit
                 if (task.IsFaulted)
                 {
                     client.OnReceivedError(this, ClientError.Connect, task.Exception.GetBaseException().Message, url);
+                    chrome.OnProgressChanged(this, 100);
                     return;
                 }
                 var response = task.Result;

@@ -22,8 +22,17 @@ public static class Pages
             }
             var q = http.Request.Query;
             var app = Api.BaseUrl(http) + "app/";
-            Guid.TryParse(q["id"], out var id);
+            // Like the portal's session state, a page without an id shows the device seen last.
+            var session = http.Request.Cookies[Portal.SessionCookie];
+            if (!Guid.TryParse(q["id"], out var id))
+            {
+                portal.LastDevice.TryGetValue(session, out id);
+            }
             var device = portal.DevicesOf(account).FirstOrDefault(d => d.Id == id);
+            if (device != null)
+            {
+                portal.LastDevice[session] = device.Id;
+            }
             switch (page.ToLowerInvariant())
             {
                 case "overview.aspx":

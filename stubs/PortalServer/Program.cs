@@ -47,6 +47,7 @@ public class Portal
     public readonly List<Device> Devices;
     public readonly Dictionary<string, Account> Accounts = new(StringComparer.OrdinalIgnoreCase);
     public readonly Dictionary<string, string> Sessions = new();
+    public readonly Dictionary<string, Guid> LastDevice = new();
     public readonly Dictionary<string, List<string>> Mails = new(StringComparer.OrdinalIgnoreCase);
 
     public Portal(string devicesFile)

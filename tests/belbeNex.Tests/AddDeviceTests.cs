@@ -1,20 +1,125 @@
+using System.Net.Http.Json;
 using Xunit;
 using static belbeNex.Tests.AppFixture;
 
 namespace belbeNex.Tests
 {
+    /// <summary>
+    /// The add-device flow from the portal's add-device page to the device registered.
+    /// </summary>
     public class AddDeviceTests
     {
+        static void EnterSerial(string serial)
+        {
+            Do(Link("AddConnectDevice.aspx"));
+            Shows("== AddConnectDeviceStart");
+            Do("tap btn_EnterSerialManual", "type serial_number_1_text " + serial, "tap enterSerialContinueButton");
+        }
+
+        static void ChooseHomeWifi()
+        {
+            Shows("[0] Home");
+            Do("tap wifiListView 0", "type wifiPasswordText secret123");
+        }
+
+        [Fact]
+        public void InvalidSerialIsRefused()
+        {
+            LoggedIn();
+            EnterSerial("1234567");
+            Shows("dialog: Invalid serial number | This serial number is not known.");
+            Do("dialog OK");
+            Shows("== AddConnectEnterSerialManual");
+        }
+
+        [Fact]
+        public void ScannedQrCodeLeadsOnToChooseWifi()
+        {
+            LoggedIn();
+            Do(Link("AddConnectDevice.aspx"), "tap btn_ScanQrCode");
+            Shows("camera: open");
+            Do("scan {\nAD9312347\n}");
+            Shows("== AddConnectDeviceChooseWifi");
+            Assert.Equal("9312347", belbeNex.Services.SetupIxveRiaDeviceService.FullDeviceSerialNumber);
+            Assert.Equal("\"Home\"", belbeNex.Services.SetupIxveRiaDeviceService.OriginalWifiSsid);
+        }
+
         [Fact]
         public void AccessPointProvisioningToRegistered()
         {
             LoggedIn();
-            Do("link " + PortalFixture.Url + "app/AddConnectDevice.aspx", "tap btn_EnterSerialManual", "type serial_number_1_text 9312348", "tap enterSerialContinueButton");
-            Shows("== AddConnectDeviceChooseWifi");
-            Shows("[0] Home");
-            Do("tap wifiListView 0", "type wifiPasswordText secret123", "tap btn_Continue");
+            EnterSerial("9312349");
+            Shows("[1] Cafe (5GHz)");
+            Do("tap btn_Continue");
+            Shows("dialog: Error | Please choose your Wi-Fi network.");
+            Do("dialog OK");
+            ChooseHomeWifi();
+            Do("tap btn_Continue");
             Shows("== AddConnectDeviceWaitForDevice");
-            Shows("Device 9312348 was set up successfully", 60000);
+            Shows("textView1 (TextView): Press the button on the gateway.");
+            Shows("Device 9312349 was set up successfully", 60000);
+            // The phone went back to its own network after sending the settings.
+            Shows("wifi: Home");
+        }
+
+        [Fact]
+        public void ManualJoinOfTheDeviceNetwork()
+        {
+            // The device's access point wants a password, so the app cannot join it by itself.
+            LoggedIn(null, "Home:WPA2:secret123;ixveria_9312350:WPA2:devicekey");
+            EnterSerial("9312350-2");
+            ChooseHomeWifi();
+            Do("tap btn_Continue");
+            Shows("== AddConnectDeviceConnectManualToWiFiNetwork", 60000);
+            Shows("Please join the Wi-Fi network ixveria_9312350 in your phone's settings");
+            Do("tap btn_Continue");
+            Shows("dialog: Error | Your phone is not on the network ixveria_9312350 yet.");
+            Do("dialog OK", "join ixveria_9312350 devicekey", "tap btn_Continue");
+            Shows("Device 9312350 was set up successfully", 60000);
+        }
+
+        [Fact]
+        public void NfcProvisioning()
+        {
+            LoggedIn();
+            EnterSerial("9312351");
+            ChooseHomeWifi();
+            Environment.SetEnvironmentVariable("BELBENEX_PHONE_NFC", "1");
+            Do("tap btn_Continue");
+            Shows("textView1 (TextView): Press the gateway button and hold your phone to it.");
+            Do("nfc 9312351");
+            Shows("Device 9312351 was set up successfully", 60000);
+        }
+
+        [Fact]
+        public void NfcTagOfAnotherDeviceIsWrittenTooButThatDeviceIsNotAdded()
+        {
+            var (user, pwd) = LoggedIn();
+            EnterSerial("9312347");
+            ChooseHomeWifi();
+            Environment.SetEnvironmentVariable("BELBENEX_PHONE_NFC", "1");
+            Do("tap btn_Continue", "nfc 9312345");
+            Shows("The Wi-Fi settings were written to the device.");
+            Shows("installationStatusControl1 (InstallationStatusControl): state 3");
+            Thread.Sleep(3000);
+            Shows("== AddConnectDeviceWaitForDevice");
+            var meters = new belbeNex.Services.VirtualMetersServices(user, pwd);
+            var owned = PortalFixture.Wait<belbeNex.Events.GetMetersDataEventArgs>(done => { meters.Callback += (s, e) => done(e); meters.GetAllMetersAvailableAsVirtualMeters(); });
+            Assert.Empty(owned.Devices);
+        }
+
+        [Fact]
+        public void MobileDeviceComesOnlineWhileTheAppWaits()
+        {
+            LoggedIn();
+            EnterSerial("6412346");
+            Shows("== AddConnectChooseConnectionType");
+            Do("tap btndevice_version_yes");
+            Shows("== AddConnectDeviceMobilePressButton");
+            Do("tap btn_Continue");
+            Shows("== AddConnectDeviceWaitLongForDevice");
+            PortalFixture.Client().PostAsync("control/online/6412346", null).Result.EnsureSuccessStatusCode();
+            Shows("Device 6412346 was set up successfully", 30000);
         }
     }
 }

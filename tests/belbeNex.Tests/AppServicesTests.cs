@@ -174,8 +174,14 @@ namespace belbeNex.Tests
             CheckSerial(cookies, "9312348-1");
             Assert.Equal(ServerCallbackEnum.Failed, IsRegistered(cookies, "9312348-1", 0).State);
 
+            // The device joins the home network only with its password.
+            Environment.SetEnvironmentVariable("BELBENEX_WIFI_NETWORKS", AppFixture.WifiNetworks);
+            var wrong = new SendWiFiSettingsToIxveRiaDeviceApModeService();
+            Assert.Equal(ServerCallbackEnum.Sucessfull, PortalFixture.Wait<ServerCallEventArgs>(done => { wrong.Callback += (s, e) => done(e); wrong.Start("Home", "secret", "9312348-1"); }).State);
+            Assert.Equal(ServerCallbackEnum.Failed, IsRegistered(cookies, "9312348-1", 0).State);
+
             var service = new SendWiFiSettingsToIxveRiaDeviceApModeService();
-            var sent = PortalFixture.Wait<ServerCallEventArgs>(done => { service.Callback += (s, e) => done(e); service.Start("Home", "secret", "9312348-1"); });
+            var sent = PortalFixture.Wait<ServerCallEventArgs>(done => { service.Callback += (s, e) => done(e); service.Start("Home", "secret123", "9312348-1"); });
             Assert.Equal(ServerCallbackEnum.Sucessfull, sent.State);
             Assert.Equal(ServerCallbackEnum.Sucessfull, IsRegistered(cookies, "9312348-1", 10).State);
         }
