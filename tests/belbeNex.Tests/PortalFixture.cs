@@ -17,6 +17,8 @@ namespace belbeNex.Tests
 
         static string Start()
         {
+            // Each login starts the app's background service, whose loop keeps a pool thread.
+            ThreadPool.SetMinThreads(64, 64);
             var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
