@@ -34,6 +34,16 @@ namespace belbeNex.Tests
         }
 
         [Fact]
+        public void EndedSessionReturnsToTheLogin()
+        {
+            LoggedIn();
+            var logout = new LogoutService();
+            PortalFixture.Wait<ServerCallEventArgs>(done => { logout.Callback += (s, e) => done(e); logout.Logout(belbeNex.Android.Helper.CookieHelper.GetCookiesFromWebView()); });
+            Do(Link("Overview.aspx"));
+            Shows("== Login");
+        }
+
+        [Fact]
         public void NoConnectionPageRetriesThenTellsTheUser()
         {
             LoggedIn();
