@@ -3,7 +3,6 @@ using Android.App;
 using Android.OS;
 using Android.Content;
 using Android.Widget;
-using Android.Views;
 using belbeNex.Services;
 using belbeNex.Events;
 using belbeNex.Helper;
@@ -87,22 +86,6 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                     ShowErrorMessage(Resources.GetString(Resource.String.invaild_serialnumber_title), Resources.GetString(Resource.String.invaild_serialnumber_message));
                     break;
             }
-        }
-
-        public override bool OnCreateOptionsMenu(IMenu menu)
-        {
-            this.MenuInflater.Inflate(Resource.Menu.top_menu, menu);
-            return true;
-        }
-
-        public override bool OnOptionsItemSelected(IMenuItem item)
-        {
-            if (item.ItemId == Resource.Id.menu_close)
-            {
-                this.Finish();
-            }
-
-            return true;
         }
     }
 }
