@@ -92,20 +92,21 @@ namespace belbeNex.Tests
         }
 
         [Fact]
-        public void NfcTagOfAnotherDeviceIsWrittenTooButThatDeviceIsNotAdded()
+        public void NfcTagOfAnotherDeviceIsLeftAloneAndTheRightTagStillRegisters()
         {
-            var (user, pwd) = LoggedIn();
-            EnterSerial("9312347");
+            LoggedIn();
+            EnterSerial("9312352-1");
             ChooseHomeWifi();
             Environment.SetEnvironmentVariable("BELBENEX_PHONE_NFC", "1");
-            Do("tap btn_Continue", "nfc 9312345");
-            Shows("The Wi-Fi settings were written to the device.");
-            Shows("installationStatusControl1 (InstallationStatusControl): state 3");
-            Thread.Sleep(3000);
-            Shows("== AddConnectDeviceWaitForDevice");
-            var meters = new belbeNex.Services.VirtualMetersServices(user, pwd);
-            var owned = PortalFixture.Wait<belbeNex.Events.GetMetersDataEventArgs>(done => { meters.Callback += (s, e) => done(e); meters.GetAllMetersAvailableAsVirtualMeters(); });
-            Assert.Empty(owned.Devices);
+            Do("tap btn_Continue");
+            var other = new global::Android.Nfc.Tag("9312346");
+            var content = other.Message;
+            Assert.True(global::Android.Nfc.NfcAdapter.Touch(other));
+            Shows("Wrong device! NFC device:9312346 scanned: 9312352-1");
+            Shows("installationStatusControl1 (InstallationStatusControl): state 1");
+            Assert.Same(content, other.Message);
+            Do("nfc 9312352");
+            Shows("Device 9312352 was set up successfully", 60000);
         }
 
         [Fact]

@@ -286,9 +286,8 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
 
         /// <summary>
         /// Runs on a worker task. If the tag carries a "0.0.1:" line with a serial other than the
-        /// scanned one, it only reports the mismatch and keeps looking through the records. When no
-        /// record matches, it still writes the credentials after the loop, so a wrong tag is
-        /// written too.
+        /// scanned one (its part before any "-"), it reports the mismatch and writes nothing, so the
+        /// screen keeps waiting for the right tag. A tag without such a line is written.
         /// </summary>
         private void WriteNfcTagAsync(Tag tag)
         {
@@ -313,12 +312,13 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                                 // it.
                                 var serialNumberString = t.Substring(t.IndexOf("0.0.1:") + 6);
 
-                                if (serialNumberString != SetupIxveRiaDeviceService.DeviceSerialNumber)
+                                if (serialNumberString != SetupIxveRiaDeviceService.DeviceSerialNumber.Split('-')[0])
                                 {
                                     RunOnUiThread(() =>
                                     {
                                         wifiStatusTextView.SetText("Wrong device! NFC device:" + serialNumberString + " scanned: " + SetupIxveRiaDeviceService.DeviceSerialNumber, TextView.BufferType.Normal);
                                     });
+                                    return;
                                 }
                                 else
                                 {
