@@ -21,16 +21,7 @@ namespace belbeNex.Services
         {
             try
             {
-                var request = WebRequest.CreateHttp(new Uri(url));
-                request.Method = method;
-                request.ContentType = "application/json";
-                request.CookieContainer = new CookieContainer();
-                LoggedInServiceBase.SetCookiesInRequest(request, cookies);
-                if (basicAuthentication != null)
-                {
-                    request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(basicAuthentication));
-                }
-
+                var request = Create(method, url, cookies, basicAuthentication);
                 if (body == null)
                 {
                     request.BeginGetResponse(result => ResponseCallback(request, result, completed), null);
@@ -60,6 +51,23 @@ namespace belbeNex.Services
             {
                 Fail(e, completed);
             }
+        }
+
+        /// <summary>
+        /// A JSON request with the cookies and, when given, basic authentication set.
+        /// </summary>
+        public static HttpWebRequest Create(string method, string url, ICollection<Cookie> cookies, string basicAuthentication)
+        {
+            var request = WebRequest.CreateHttp(new Uri(url));
+            request.Method = method;
+            request.ContentType = "application/json";
+            request.CookieContainer = new CookieContainer();
+            LoggedInServiceBase.SetCookiesInRequest(request, cookies);
+            if (basicAuthentication != null)
+            {
+                request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(basicAuthentication));
+            }
+            return request;
         }
 
         private static void ResponseCallback(HttpWebRequest request, IAsyncResult asynchronousResult, Completed completed)

@@ -22,12 +22,7 @@ namespace belbeNex.Services
         /// </summary>
         public void SendPushNotificationDeviceIdToServer(string deviceId, ICollection<Cookie> cookies, DeviceTypeEnum deviceType)
         {
-            var request = WebRequest.CreateHttp(ConnectionsUrls.GetUrlForPushNotificationDeviceId());
-            request.Method = "POST";
-            request.ContentType = "application/json";
-            request.CookieContainer = new CookieContainer();
-            LoggedInServiceBase.SetCookiesInRequest(request, cookies);
-
+            var request = PortalRequest.Create("POST", ConnectionsUrls.GetUrlForPushNotificationDeviceId(), cookies, null);
             byte[] byteArray = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { DeviceId = deviceId, DeviceType = deviceType }));
             using (var postStream = request.GetRequestStream())
             {
