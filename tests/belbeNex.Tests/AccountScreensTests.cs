@@ -10,6 +10,8 @@ namespace belbeNex.Tests
     /// </summary>
     public class AccountScreensTests
     {
+        static string StoredPwd() => Phone.Run(() => Phone.AppContext.GetSharedPreferences("IxveRiaPrivate", 0).GetString("Pwd", null));
+
         [Fact]
         public void StartOpensTheLoginScreen()
         {
@@ -30,7 +32,7 @@ namespace belbeNex.Tests
             Do("tap button_terms_accept");
             Shows("page: Overview");
             Assert.Equal(user, belbeNex.Android.Viewmodel.Login.LoggedInUser);
-            Assert.Equal(pwd, Phone.Run(() => Phone.AppContext.GetSharedPreferences("IxveRiaPrivate", 0).GetString("Pwd", null)));
+            Assert.DoesNotContain(pwd, StoredPwd());
         }
 
         [Fact]
@@ -66,6 +68,8 @@ namespace belbeNex.Tests
             Do("dialog OK");
             Shows("editText_Login_Username (EditText): carla@mail.example");
             Shows("editText_Login_Password (EditText): secret123");
+            // The password is kept encrypted; the login and the terms screen read it back.
+            Assert.DoesNotContain("secret123", StoredPwd());
 
             Do("tap textView_Login_SignUp", "type editText_Signup_Username carla@mail.example", "type editText_Signup_Password secret123", "type editText_Signup_Password2 secret123", "tap button_SignUp_SignUp");
             Shows("snackbar: Email address is already used");

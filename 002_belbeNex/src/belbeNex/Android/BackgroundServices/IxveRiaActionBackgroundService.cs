@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
+using belbeNex.Android.Helper;
 using belbeNex.Android.Services;
 using belbeNex.Services;
 using System;
@@ -75,7 +76,7 @@ namespace belbeNex.Android.BackgroundServices
             if (pref.Contains("UserName") && pref.Contains("Pwd"))
             {
                 string usmername = pref.GetString("UserName", "");
-                string pwd = pref.GetString("Pwd", "");
+                string pwd = PasswordHelper.Decrypt(pref.GetString("Pwd", ""));
 
                 IxveRiaApi api = new IxveRiaApi(usmername, pwd);
                 api.SetSwitchState("3b0e3c28-9888-4e9b-9973-d09d348681f4", turnOn);

@@ -37,7 +37,8 @@ namespace belbeNex.Android.Viewmodel
         ProgressBar _progressBar;
         Authenticator _authenticator;
 
-        // The credentials of a login with password, stored once the server accepted them.
+        // The credentials of a login with password, stored once the server accepted them, the
+        // password encrypted.
         string _userName;
         string _pwd;
 
@@ -66,7 +67,7 @@ namespace belbeNex.Android.Viewmodel
         private void FillInStoredCredentials()
         {
             _userNameTextView.Text = _sharedpreferences.GetString("UserName", "");
-            _passwordTextView.Text = _sharedpreferences.GetString("Pwd", "");
+            _passwordTextView.Text = PasswordHelper.Decrypt(_sharedpreferences.GetString("Pwd", ""));
         }
 
         private void LoginButton_Click(object sender, EventArgs e)
@@ -111,7 +112,7 @@ namespace belbeNex.Android.Viewmodel
                     {
                         var editor = _sharedpreferences.Edit();
                         editor.PutString("UserName", _userName);
-                        editor.PutString("Pwd", _pwd);
+                        editor.PutString("Pwd", PasswordHelper.Encrypt(_pwd));
                         editor.Commit();
                         LoggedInUser = _userName;
                     }
@@ -141,7 +142,7 @@ namespace belbeNex.Android.Viewmodel
         {
             var termsAndConditionsApi = new TermsAndConditionsApi();
             termsAndConditionsApi.Username = _sharedpreferences.GetString("UserName", "");
-            termsAndConditionsApi.Password = _sharedpreferences.GetString("Pwd", "");
+            termsAndConditionsApi.Password = PasswordHelper.Decrypt(_sharedpreferences.GetString("Pwd", ""));
             termsAndConditionsApi.GetTermsAndConditionsCallback += (sender, apiEventArgs) => RunOnUiThread(() =>
             {
                 if (apiEventArgs.State == ServerCallbackEnum.Sucessfull && !apiEventArgs.Result.IsAccepted)

@@ -121,10 +121,10 @@ namespace belbeNex.Android.Viewmodel
 					var userName = _userNameTextView.Text;
 					var pwd = _passwordTextView.Text;
 
-					// store user name and pwd in _sharedpreferences
+					// store user name and the encrypted pwd in _sharedpreferences
 					var editor = _sharedpreferences.Edit();
 					editor.PutString("UserName", userName);
-					editor.PutString("Pwd", pwd);
+					editor.PutString("Pwd", PasswordHelper.Encrypt(pwd));
 					editor.Commit();
 
 					// Send Result back to parent activity (Login) 
@@ -159,7 +159,7 @@ namespace belbeNex.Android.Viewmodel
 
 		private void ShowErrorMessage(string title, string message)
 		{
-			Snackbar.Make(_rootView, message, Snackbar.LengthLong).Show();
+			Snackbar.Make(_rootView, string.IsNullOrEmpty(message) ? title : message, Snackbar.LengthLong).Show();
 		}
 
 		private void AlertBoxCancelClicked(object sender, DialogClickEventArgs e)

@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Widget;
 using Android.Views;
 using Android.Content;
+using belbeNex.Android.Helper;
 using belbeNex.Services;
 using System.Runtime;
 using Android.Webkit;
@@ -33,7 +34,7 @@ namespace belbeNex.Android.Viewmodel
             if (sharedpreferences.Contains("UserName") && sharedpreferences.Contains("Pwd"))
             {
                 var userName = sharedpreferences.GetString("UserName", "");
-                var pwd = sharedpreferences.GetString("Pwd", "");
+                var pwd = PasswordHelper.Decrypt(sharedpreferences.GetString("Pwd", ""));
 
                 _termsAndConditionsApi.Username = userName;
                 _termsAndConditionsApi.Password = pwd;
@@ -57,6 +58,7 @@ namespace belbeNex.Android.Viewmodel
 
         private void AcceptButton_Click(object sender, EventArgs e)
         {
+            _progressDialog?.Dismiss();
             _progressDialog = new ProgressDialog(this);
             _progressDialog.SetMessage("Loading...");
             _progressDialog.Show();
@@ -68,7 +70,7 @@ namespace belbeNex.Android.Viewmodel
         {
             RunOnUiThread(() =>
             {
-                _progressDialog.Hide();
+                _progressDialog.Dismiss();
 
                 if (apiEventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Sucessfull)
                 {
