@@ -48,7 +48,7 @@ namespace belbeNex.Tests
         {
             LoggedIn();
             Do("link http://127.0.0.1:9/app/Overview.aspx");
-            Shows("page:  | loading... http://127.0.0.1:9/app/Overview.aspx");
+            Shows("page:  | No connection loading... Try again\n    link http://127.0.0.1:9/app/Overview.aspx");
             Shows("dialog: Error | There is no connection to the server.", 30000);
             Do("dialog OK");
         }

@@ -197,7 +197,7 @@ namespace belbeNex.Android.Viewmodel
                 }
                 string jsRefreshPage = string.Format("<script type=\"text/JavaScript\">setTimeout(\"location.href = '{0}';\",1000);</script>", url);
 
-                this.webView.LoadData(string.Format (jsRefreshPage + "<html><body bgcolor=\"#0000000\"><center><font size=+2 color='white'>{0}<br>{1}<br></font><br/><a href=\"{2}\"><font color='white'></font></a></center></body></html>", "loading...", url, refreshLink),
+                this.webView.LoadData(string.Format (jsRefreshPage + "<html><body bgcolor=\"#0000000\"><center><font size=+2 color='white'>{0}<br>{1}<br></font><br/><a href=\"{2}\"><font color='white'>{3}</font></a></center></body></html>", title, "loading...", url, refreshLink),
                     "text/html; charset=UTF-8", null);
             }
             catch(System.Exception) { }
@@ -392,12 +392,19 @@ namespace belbeNex.Android.Viewmodel
                 var result = await scanner.Scan(context, MobileBarcodeScanningOptions.Default);
                 if (result != null)
                 {
-                    returnUrl = returnUrl + "?barcodevalue=" + result.Text + otherParameters;
+                    returnUrl = returnUrl + "?barcodevalue=" + Uri.EscapeDataString(result.Text) + otherParameters;
 
                     this.webView.LoadUrl(returnUrl);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                new AlertDialog.Builder(new ContextThemeWrapper(this, Resource.Style.AlertDialogCustom))
+                    .SetTitle(Resource.String.ErrorDialog_Title)
+                    .SetMessage(ex.Message)
+                    .SetNeutralButton(Resource.String.Button_Ok, (sender, args) => { })
+                    .Show();
+            }
         }
         public void Logout()
         {
