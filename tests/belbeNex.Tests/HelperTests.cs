@@ -48,6 +48,7 @@ namespace belbeNex.Tests
             Assert.Equal(new Dictionary<string, string> { { "url", "r.aspx" }, { "id", "5" } }, parameters);
             Assert.Equal("https://host/app/", UrlHelper.GetUrlPathWithoutPage("https://host/app/scan.aspx?url=r.aspx"));
             Assert.Equal("https://host/app/", UrlHelper.GetUrlPathWithoutPage("https://host/app/"));
+            Assert.Equal("https://host/scan/", UrlHelper.GetUrlPathWithoutPage("https://host/scan/scan?url=r.aspx"));
         }
 
         [Fact]

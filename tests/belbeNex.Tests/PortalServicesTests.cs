@@ -63,6 +63,8 @@ namespace belbeNex.Tests
 
             Assert.Equal(ServerCallbackEnum.Failed, AdditionalInformation(cookies, 1234).State);
             Assert.Equal(ServerCallbackEnum.Unauthorized, AdditionalInformation(new List<System.Net.Cookie>(), 9312345).State);
+            // A cookie the request can't take fails the lookup rather than leaving it unanswered.
+            Assert.Equal(ServerCallbackEnum.Failed, AdditionalInformation(new List<System.Net.Cookie> { new System.Net.Cookie("session", "a,b") }, 9312345).State);
         }
 
         [Fact]
@@ -87,6 +89,18 @@ namespace belbeNex.Tests
 
             var unknown = PortalFixture.Wait<GetMeterDataEventArgs>(done => { service.ActiveVirtualMeterCallback += (s, e) => done(e); service.ActivateVirtualMeter(Guid.NewGuid().ToString()); });
             Assert.Equal(ServerCallbackEnum.Failed, unknown.State);
+
+            // Two activations at once: each request sends its own meter.
+            PortalFixture.AddDevice(PortalFixture.Login(user, pwd), "7012345");
+            var twice = new VirtualMeterActiveService(user, pwd);
+            var both = PortalFixture.Wait<List<long>>(done =>
+            {
+                var serials = new List<long>();
+                twice.ActiveVirtualMeterCallback += (s, e) => { lock (serials) { serials.Add(e.Device.Serial); if (serials.Count == 2) done(serials); } };
+                twice.ActivateVirtualMeter("6412345");
+                twice.ActivateVirtualMeter("7012345");
+            });
+            Assert.Equal(new long[] { 6412345, 7012345 }, both.Order());
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace belbeNex.Helper
 
             if (!string.IsNullOrEmpty(parts.Last()))
             {
-                url = url.Replace(parts.Last(),"");
+                url = url.Substring(0, url.Length - parts.Last().Length);
             }
 
             return url;

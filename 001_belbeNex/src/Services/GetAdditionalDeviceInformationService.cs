@@ -43,7 +43,7 @@ namespace belbeNex.Services
             }
             catch (Exception)
             {
-                // ignored
+                OnAdditionalDeviceInformationallback(ServerCallbackEnum.Failed, null);
             }
         }
 
@@ -67,7 +67,7 @@ namespace belbeNex.Services
             }
             catch (Exception)
             {
-                // ignored
+                OnAdditionalDeviceInformationallback(ServerCallbackEnum.Failed, null);
             }
         }
 
@@ -93,7 +93,7 @@ namespace belbeNex.Services
             }
             catch (WebException e)
             {
-                var response = (HttpWebResponse)e.Response;
+                using var response = (HttpWebResponse)e.Response;
 
                 if (response != null && ((response.StatusCode == HttpStatusCode.Unauthorized) || (HttpStatusCode.Forbidden == response.StatusCode)))
                 {
@@ -122,7 +122,7 @@ namespace belbeNex.Services
             }
             catch (WebException e)
             {
-                var response = (HttpWebResponse)e.Response;
+                using var response = (HttpWebResponse)e.Response;
 
                 // Unauthorized is reported for 401 or 403 in either step of the chain.
                 if (response != null && ((response.StatusCode == HttpStatusCode.Unauthorized) || (HttpStatusCode.Forbidden == response.StatusCode)))

@@ -107,6 +107,7 @@ namespace belbeNex.Services
                 var postStream = request.EndGetRequestStream(asynchronousResult);
 
                 postStream.Write(byteArray, 0, byteArray.Length);
+                postStream.Close();
 
                 //And finally request the result
                 request.BeginGetResponse(AcceptTermsAndConditionsRequestCallback, request);
@@ -132,7 +133,7 @@ namespace belbeNex.Services
             }
             catch (WebException e)
             {
-                var response = (HttpWebResponse)e.Response;
+                using var response = (HttpWebResponse)e.Response;
 
                 // Both 401 and 403 map to Unauthorized. Other HTTP errors, or no response at all,
                 // fall through to Failed.

@@ -19,11 +19,6 @@ namespace belbeNex.Services
     {
         private String username;
         private String password;
-        /// <summary>
-        /// Holds the POST body between ActivateVirtualMeter and its stream callback. The callback
-        /// sends whatever value the field holds when it runs.
-        /// </summary>
-        private String postString;
         public event GetMeterDataCallback ActiveVirtualMeterCallback;
         public event GetMetersDataCallback GetActiveVirtualMetersCallback;
 
@@ -54,14 +49,15 @@ namespace belbeNex.Services
         {
             try
             {
-                // The body is built before the request starts so the stream callback can read it.
-                postString = CreatePostJsonString(originalMeterId);
+                // The body is built before the request starts and handed to this request's own
+                // stream callback.
+                var postString = CreatePostJsonString(originalMeterId);
                 var request = WebRequest.CreateHttp(new Uri(ConnectionsUrls.GetUrlForVirtualMeterActive()));
                 request.Method = "POST";
                 request.ContentType = "application/json";
                 request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
 
-                request.BeginGetRequestStream(ActivateVirtualMeterRequestStreamCallback, request);
+                request.BeginGetRequestStream(asynchronousResult => ActivateVirtualMeterRequestStreamCallback(asynchronousResult, postString), request);
             }
             catch (Exception)
             {
@@ -93,7 +89,7 @@ namespace belbeNex.Services
             }
             catch (WebException e)
             {
-                var response = (HttpWebResponse)e.Response;
+                using var response = (HttpWebResponse)e.Response;
 
                 if (response != null && ((response.StatusCode == HttpStatusCode.Unauthorized) || (HttpStatusCode.Forbidden == response.StatusCode)))
                 {
@@ -109,7 +105,7 @@ namespace belbeNex.Services
             }
         }
 
-        private void ActivateVirtualMeterRequestStreamCallback(IAsyncResult asynchronousResult)
+        private void ActivateVirtualMeterRequestStreamCallback(IAsyncResult asynchronousResult, String postString)
         {
             try
             {
@@ -119,6 +115,7 @@ namespace belbeNex.Services
                 var postStream = request.EndGetRequestStream(asynchronousResult);
 
                 postStream.Write(byteArray, 0, byteArray.Length);
+                postStream.Close();
 
                 //And finally request the result
                 request.BeginGetResponse(ActivateVirtualMeterResponseCallback, request);
@@ -144,7 +141,7 @@ namespace belbeNex.Services
             }
             catch (WebException e)
             {
-                var response = (HttpWebResponse)e.Response;
+                using var response = (HttpWebResponse)e.Response;
 
                 // 401 and 403 become Unauthorized; every other error becomes Failed with a null
                 // device.

@@ -57,7 +57,7 @@ namespace belbeNex.Services
             }
             catch (WebException e)
             {
-                var response = (HttpWebResponse)e.Response;
+                using var response = (HttpWebResponse)e.Response;
 
                 // 401 and 403 become Unauthorized; other errors or a missing response become
                 // Failed.
