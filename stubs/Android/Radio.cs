@@ -112,6 +112,17 @@ namespace Android.Net.Wifi
         public Java.Util.BitSet AllowedGroupCiphers { get; } = new Java.Util.BitSet();
         public Java.Util.BitSet AllowedPairwiseCiphers { get; } = new Java.Util.BitSet();
         public Java.Util.BitSet AllowedProtocols { get; } = new Java.Util.BitSet();
+
+        /// <summary>
+        /// What the system keeps: Android copies a configuration it is handed, so the caller's
+        /// object keeps its own network id.
+        /// </summary>
+        internal WifiConfiguration Saved(int networkId)
+        {
+            var saved = (WifiConfiguration)MemberwiseClone();
+            saved.NetworkId = networkId;
+            return saved;
+        }
     }
 
     public class WifiManager : Java.Lang.Object
@@ -122,6 +133,7 @@ namespace Android.Net.Wifi
 
         private readonly List<WifiConfiguration> configured = new List<WifiConfiguration>();
         private int lastEnabled = -1;
+        private bool enabled = true;
 
         private WifiManager()
         {
@@ -153,9 +165,20 @@ namespace Android.Net.Wifi
         /// </summary>
         public string Connected { get; private set; }
 
-        public bool IsWifiEnabled => true;
+        public bool IsWifiEnabled => enabled;
 
-        public bool SetWifiEnabled(bool enabled) => true;
+        /// <summary>
+        /// Switching Wi-Fi off leaves the network; the saved networks are not listed while it is off.
+        /// </summary>
+        public bool SetWifiEnabled(bool enabled)
+        {
+            this.enabled = enabled;
+            if (!enabled)
+            {
+                Connected = null;
+            }
+            return true;
+        }
 
         public WifiInfo ConnectionInfo => new WifiInfo { SSID = Connected == null ? "<unknown ssid>" : "\"" + Connected + "\"", BSSID = Connected == null ? null : Bssid(Connected) };
 
@@ -168,7 +191,7 @@ namespace Android.Net.Wifi
             Level = n.Level
         }).ToList();
 
-        public IList<WifiConfiguration> ConfiguredNetworks => configured.ToList();
+        public IList<WifiConfiguration> ConfiguredNetworks => enabled ? configured.ToList() : null;
 
         private static string Bssid(string ssid)
         {
@@ -186,9 +209,9 @@ namespace Android.Net.Wifi
         {
             lock (configured)
             {
-                config.NetworkId = configured.Count == 0 ? 1 : configured.Max(c => c.NetworkId) + 1;
-                configured.Add(config);
-                return config.NetworkId;
+                var networkId = configured.Count == 0 ? 1 : configured.Max(c => c.NetworkId) + 1;
+                configured.Add(config.Saved(networkId));
+                return networkId;
             }
         }
 
@@ -201,7 +224,7 @@ namespace Android.Net.Wifi
                 {
                     return -1;
                 }
-                configured[index] = config;
+                configured[index] = config.Saved(config.NetworkId);
                 return config.NetworkId;
             }
         }
@@ -230,8 +253,8 @@ namespace Android.Net.Wifi
         public bool Reconnect() => lastEnabled >= 0 && EnableNetwork(lastEnabled, true);
 
         /// <summary>
-        /// Joins a network in range when the password fits, as the phone's Wi-Fi settings do, and
-        /// keeps it among the saved networks.
+        /// Joins a network in range when the password fits, as the phone's Wi-Fi settings do
+        /// (switching Wi-Fi on), and keeps it among the saved networks.
         /// </summary>
         public bool Join(string ssid, string password)
         {
@@ -240,8 +263,9 @@ namespace Android.Net.Wifi
             {
                 return false;
             }
+            enabled = true;
             Connected = ssid;
-            if (!ConfiguredNetworks.Any(c => c.Ssid == "\"" + ssid + "\""))
+            if (!configured.Any(c => c.Ssid == "\"" + ssid + "\""))
             {
                 AddNetwork(new WifiConfiguration { Ssid = "\"" + ssid + "\"", PreSharedKey = network.Security == "Open" ? null : "\"" + password + "\"" });
             }

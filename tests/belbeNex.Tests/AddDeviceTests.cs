@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using Android.StandIn;
 using Xunit;
 using static belbeNex.Tests.AppFixture;
 
@@ -60,6 +61,22 @@ namespace belbeNex.Tests
             Shows("Device 9312349 was set up successfully", 60000);
             // The phone went back to its own network after sending the settings.
             Shows("wifi: Home");
+        }
+
+        [Fact]
+        public void JoiningANewWepNetworkWithWifiSwitchedOff()
+        {
+            Start("Home:WPA2:secret123;Old:WEP:abcde");
+            var wifi = global::Android.Net.Wifi.WifiManager.Instance;
+            var old = wifi.ScanResults.Single(n => n.Ssid == "Old");
+            var manager = Phone.Run(() => new belbeNex.Android.Services.IxveRiaWifiManager(Phone.AppContext));
+            wifi.SetWifiEnabled(false);
+
+            Assert.True(manager.AddNetworkAndActivate(old, "abcde"));
+            Assert.True(Phone.WaitUntil(() => wifi.Connected == "Old"));
+            // WEP keeps no WPA key management.
+            Assert.Equal("1", new belbeNex.Android.Services.WiFi.ConfigurationSecuritiesV8().getWifiConfigurationSecurity(wifi.ConfiguredNetworks.Single(c => c.Ssid == "\"Old\"")));
+            manager.Dispose();
         }
 
         [Fact]

@@ -52,6 +52,21 @@ namespace belbeNex.Tests
         }
 
         [Fact]
+        public void WebViewCookieValuesKeepTheirEqualsSigns()
+        {
+            var cookies = global::Android.Webkit.CookieManager.Instance;
+            cookies.SetCookie(belbeNex.Url.ConnectionsUrls.PortalUrl, "session=YWJjZA==");
+            try
+            {
+                Assert.Equal("YWJjZA==", belbeNex.Android.Helper.CookieHelper.GetCookiesFromWebView().Single(c => c.Name == "session").Value);
+            }
+            finally
+            {
+                cookies.RemoveAllCookies();
+            }
+        }
+
+        [Fact]
         public void OnlyLowercaseWifiNamesCountAsWifi()
         {
             Assert.True(new AdditionalDeviceInformation { NetworkConnection = "wifi" }.IsConnectedOverWiFi());

@@ -17,7 +17,8 @@ namespace belbeNex.Tests
 
         static string Start()
         {
-            // Each login starts the app's background service, whose loop keeps a pool thread.
+            // The app's background work sleeps on pool threads: the switch service's loop, Wi-Fi
+            // scans and checks, registration polling.
             ThreadPool.SetMinThreads(64, 64);
             var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             listener.Start();

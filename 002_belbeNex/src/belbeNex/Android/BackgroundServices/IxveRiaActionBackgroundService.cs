@@ -19,12 +19,19 @@ namespace belbeNex.Android.BackgroundServices
         /// Static so the last seen name survives a new service instance within the same process.
         /// </summary>
         private static string lastConnectedWiFiName;
+        /// <summary>
+        /// The one polling loop of the process; a later start or a sticky restart leaves it be.
+        /// </summary>
+        private static Task work;
 
         [return: GeneratedEnum]
         public override StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
         {
-            // The loop never returns, so it runs off the Android start thread.
-            Task.Factory.StartNew(() => DoWork());
+            // The loop never returns, so it runs off the Android start thread, and only once.
+            if (work == null)
+            {
+                work = Task.Factory.StartNew(() => DoWork());
+            }
 
             // Sticky asks Android to restart the service after it is killed.
             return StartCommandResult.Sticky;

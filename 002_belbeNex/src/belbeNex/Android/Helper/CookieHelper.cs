@@ -33,9 +33,9 @@ namespace belbeNex.Android.Helper
 
                 foreach (string cookie in cookies.Split(';'))
                 {
-                    // A value that contains '=' gives more than two parts. That cookie keeps its
-                    // name with a null value, and the rest of the value is dropped.
-                    string[] parts = cookie.Split('=');
+                    // Split at the first '=' only, so a value that contains '=' stays whole. A
+                    // cookie without '=' keeps its name with a null value.
+                    string[] parts = cookie.Split(new[] { '=' }, 2);
                     try
                     {
                         System.Net.Cookie newCookie;
@@ -62,8 +62,8 @@ namespace belbeNex.Android.Helper
 
         /// <summary>
         /// Always gives the client a new empty store first, so cookies from earlier calls are
-        /// dropped even when nothing is copied. Unlike GetCookiesFromWebView, names and values are
-        /// not trimmed.
+        /// dropped even when nothing is copied. Unlike GetCookiesFromWebView, values are not
+        /// trimmed.
         /// </summary>
         public static void SyncCookiesFromAppCookieManager(string url, DefaultHttpClient httpClient)
         {
@@ -87,14 +87,14 @@ namespace belbeNex.Android.Helper
                 List<BasicClientCookie> basicClientCookies = new List<BasicClientCookie>();
                 foreach (string cookie in cookies.Split(';'))
                 {
-                    string[] parts = cookie.Split('=');
+                    string[] parts = cookie.Split(new[] { '=' }, 2);
                     if (parts.Length == 2)
                     {
-                        basicClientCookie = new BasicClientCookie(parts[0], parts[1]);
+                        basicClientCookie = new BasicClientCookie(parts[0].Trim(), parts[1]);
                     }
                     else
                     {
-                        basicClientCookie = new BasicClientCookie(parts[0], null);
+                        basicClientCookie = new BasicClientCookie(parts[0].Trim(), null);
                     }
                     basicClientCookie.SetDomain(uri.Host);
                     basicClientCookies.Add(basicClientCookie);

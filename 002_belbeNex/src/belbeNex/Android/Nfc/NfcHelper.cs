@@ -160,15 +160,27 @@ namespace belbeNex.Android.Nfc
                         if (ndefFormat != null)
                         {
                             ndefFormat.Connect();
-                            ndefFormat.Format(message);
-                            ndefFormat.Close();
+                            try
+                            {
+                                ndefFormat.Format(message);
+                            }
+                            finally
+                            {
+                                ndefFormat.Close();
+                            }
                         }
                     }
                     else
                     {
                         ndefTag.Connect();
-                        ndefTag.WriteNdefMessage(message);
-                        ndefTag.Close();
+                        try
+                        {
+                            ndefTag.WriteNdefMessage(message);
+                        }
+                        finally
+                        {
+                            ndefTag.Close();
+                        }
                     }
 
                 }

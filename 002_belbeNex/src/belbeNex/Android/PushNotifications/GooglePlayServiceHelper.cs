@@ -77,7 +77,7 @@ namespace belbeNex.Android.PushNotifications
         /// </summary>
         public static void RegisterInBackground(string token)
         {
-            registerTask = new Task(() => { RegisterInBackgroundTask(token); });
+            registerTask = new Task(() => { global::Android.Util.Log.Info(Globals.LogTAG, RegisterInBackgroundTask(token)); });
             registerTask.Start();
         }
 

@@ -19,8 +19,8 @@ namespace belbeNex.Android.PushNotifications
 
         /// <summary>
         /// Fetches the GCM token, hands it to the server registration, and subscribes to the global
-        /// topic. The lock makes concurrent intents run one at a time. All failures are swallowed,
-        /// so a failed attempt leaves no trace.
+        /// topic. The lock makes concurrent intents run one at a time. A failure is logged, and the
+        /// web view asks for registration again when it next opens.
         /// </summary>
         protected override void OnHandleIntent(Intent intent)
         {
@@ -39,6 +39,7 @@ namespace belbeNex.Android.PushNotifications
             }
             catch (Exception e)
             {
+                Log.Error(Helper.Globals.LogTAG, "Push registration failed: " + e.Message);
             }
         }
 

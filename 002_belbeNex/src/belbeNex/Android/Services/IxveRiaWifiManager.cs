@@ -115,6 +115,7 @@ namespace belbeNex.Android.Services
         /// </summary>
         public bool ScanNetworks()
         {
+            scanWiFiTimeoutTimer?.Dispose();
             scanWiFiTimeoutTimer = new Timer(10000);
             scanWiFiTimeoutTimer.AutoReset = false;
             scanWiFiTimeoutTimer.Elapsed += ScanWiFiTimeoutTimerOnElapsed;
@@ -314,7 +315,7 @@ namespace belbeNex.Android.Services
         /// </summary>
         public void ConnectToExistingNetwork(string ssid)
         {
-            foreach (var cfg in this.mWifiManager.ConfiguredNetworks)
+            foreach (var cfg in this.mWifiManager.ConfiguredNetworks ?? new List<WifiConfiguration>())
             {
                 if (cfg.Ssid == ssid)
                 {
@@ -366,8 +367,8 @@ namespace belbeNex.Android.Services
             // Clears any earlier cancellation, so a new attempt can report its result.
             IsCheckWifiStateCancelled = false;
 
-            //look for exisiting network configuration
-            foreach (WifiConfiguration cfg in mWifiManager.ConfiguredNetworks)
+            //look for exisiting network configuration; none are listed while WiFi is off
+            foreach (WifiConfiguration cfg in mWifiManager.ConfiguredNetworks ?? new List<WifiConfiguration>())
             {
                 try
                 {
@@ -522,9 +523,9 @@ namespace belbeNex.Android.Services
         {
             try
             {
-                // API 21 and below use the older static call; later versions use
+                // API 22 and below use the older static call; later versions use
                 // BindProcessToNetwork.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt <= 21)
+                if ((int)global::Android.OS.Build.VERSION.SdkInt <= 22)
                 {
                     global::Android.Net.ConnectivityManager.SetProcessDefaultNetwork(null);
                 }
@@ -542,7 +543,7 @@ namespace belbeNex.Android.Services
         {
             try
             {
-                if ((int)global::Android.OS.Build.VERSION.SdkInt <= 21)
+                if ((int)global::Android.OS.Build.VERSION.SdkInt <= 22)
                 {
                     global::Android.Net.ConnectivityManager.SetProcessDefaultNetwork(network);
                 }
@@ -568,6 +569,7 @@ namespace belbeNex.Android.Services
             if (this.savedConfiguration == null)
             {
                 networkConfigId = mWifiManager.AddNetwork(newWifiConfiguration);
+                newWifiConfiguration.NetworkId = networkConfigId;
             }
             else
             {

@@ -91,7 +91,7 @@ namespace belbeNex.Android.Services.WiFi
 
                 case SECURITY_WEP:
                     {
-                        config.AllowedKeyManagement.Set((int)KeyManagementType.WpaPsk);
+                        config.AllowedKeyManagement.Set((int)KeyManagementType.None);
                         config.AllowedAuthAlgorithms.Set((int)AuthAlgorithmType.Open);
                         config.AllowedAuthAlgorithms.Set((int)AuthAlgorithmType.Shared);
 

@@ -35,10 +35,10 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
     [Activity(Label = "ixveria")]
     public class AddConnectDeviceWaitForDevice : BaseActivity, IIxveRiaWifiCallback
     {
-        static TextView wifiStatusTextView;
-        static TextView topTextTextView;
-        static TextView installationWithoutNfcButton;
-        static ImageView imageView;
+        TextView wifiStatusTextView;
+        TextView topTextTextView;
+        TextView installationWithoutNfcButton;
+        ImageView imageView;
 
         InstallationStatusControl installationStatusControl;
         SendWiFiSettingsToIxveRiaDeviceApModeService sendWifiSettingsTask;
@@ -77,7 +77,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
 
             Window.AddFlags(WindowManagerFlags.KeepScreenOn);
 
-            if (!Resources.GetBoolean(Resource.Boolean.default_web_client_supports_extended_js_api))
+            if (!Resources.GetBoolean(Resource.Boolean.isTablet))
             {
                 RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Portrait;
             }
@@ -456,13 +456,13 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                 {
                 }
 
-                // The manual screen can open even after the network has been found. It opens when
-                // the flag was cleared during the final sleep, because the loop does not check it
-                // after the tenth scan.
                 Thread.Sleep(5000);
             }
 
-            RunOnUiThread(() => { ShowIxveRiaDeviceNotFoundMessage(); });
+            // The flag is checked again, since the network may have been found during the last
+            // sleep.
+            if (searchForIxveRiaDeviceNetwork)
+                RunOnUiThread(() => { ShowIxveRiaDeviceNotFoundMessage(); });
         }
 
         public void WifiNetworksAvailable(ICollection<ScanResult> networks)

@@ -20,7 +20,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
     [Activity(Label = "ixveria")]
     public class AddConnectDeviceWaitLongForDevice : BaseActivity
     {
-        static ImageView imageView;
+        ImageView imageView;
         IsDeviceRegistredService isDeviceRegistredService;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -32,7 +32,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
 
             Window.AddFlags(WindowManagerFlags.KeepScreenOn);
 
-            if (!Resources.GetBoolean(Resource.Boolean.default_web_client_supports_extended_js_api))
+            if (!Resources.GetBoolean(Resource.Boolean.isTablet))
             {
                 RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Portrait;
             }

@@ -64,7 +64,8 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                 serialNumber = serialNumber1 + "-" + serialNumber2;
             }
 
-            // A new dialog is made on each tap, and the callback hides whichever was made last.
+            // A new dialog is made on each tap; one still open from an earlier tap is closed first.
+            progressDialog?.Dismiss();
             progressDialog = new ProgressDialog(this);
             progressDialog.SetMessage("check...");
             progressDialog.Show();
@@ -92,7 +93,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
         private void SerialNumberService_Callback(ServerCallEventArgs eventArgs, StartRegistrationResult? result)
         {
 
-            progressDialog.Hide();
+            progressDialog.Dismiss();
             
             // Any state besides these three only hides the dialog and shows nothing.
             switch (eventArgs.State)
