@@ -57,7 +57,8 @@ namespace belbeNex.Android.Viewmodel
             this.pushNotificationService.PushNotificationCallback += OnPushNotificationService_PushNotificationCallback;
 
             this.logoutService = new LogoutService();
-            this.logoutService.Callback += this.LogoutService_Callback;
+            // The service answers off the UI thread; the dialog and the finish belong on it.
+            this.logoutService.Callback += (sender, eventArgs) => RunOnUiThread(() => this.LogoutService_Callback(sender, eventArgs));
 
 
             RequestWindowFeature(WindowFeatures.NoTitle);
