@@ -77,18 +77,18 @@ namespace belbeNex.Services
             {
                 using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
                 {
-                    var responseString = JsonConvert.DeserializeObject<ApiDevice>(httpWebStreamReader.ReadToEnd());
+                    var device = JsonConvert.DeserializeObject<ApiDevice>(httpWebStreamReader.ReadToEnd());
 
                     // A body that deserializes to null, such as "null" or an empty body, ends the
                     // chain with Failed instead of a second request.
-                    if (responseString == null)
+                    if (device == null)
                     {
                         OnAdditionalDeviceInformationallback(ServerCallbackEnum.Failed, null);
                         return;
                     }
 
                     // The event is raised from the second request's callback, not here.
-                    GetAdditionalDeviceInformation(responseString.Id);
+                    GetAdditionalDeviceInformation(device.Id);
                 }
             }
             catch (WebException e)
@@ -115,9 +115,9 @@ namespace belbeNex.Services
             {
                 using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
                 {
-                    var responseString = JsonConvert.DeserializeObject<AdditionalDeviceInformation>(httpWebStreamReader.ReadToEnd());
+                    var additionalDeviceInformation = JsonConvert.DeserializeObject<AdditionalDeviceInformation>(httpWebStreamReader.ReadToEnd());
 
-                    OnAdditionalDeviceInformationallback(ServerCallbackEnum.Sucessfull, responseString);
+                    OnAdditionalDeviceInformationallback(ServerCallbackEnum.Sucessfull, additionalDeviceInformation);
                 }
             }
             catch (WebException e)

@@ -64,9 +64,9 @@ namespace belbeNex.Services
                 // call.
                 using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
                 {
-                    var responseString = JsonConvert.DeserializeObject<TermsAndConditionsInfos>(httpWebStreamReader.ReadToEnd());
+                    var termsAndConditionsInfos = JsonConvert.DeserializeObject<TermsAndConditionsInfos>(httpWebStreamReader.ReadToEnd());
 
-                    OnGetTermsAndConditionsCallback(ServerCallbackEnum.Sucessfull, responseString);
+                    OnGetTermsAndConditionsCallback(ServerCallbackEnum.Sucessfull, termsAndConditionsInfos);
                 }
             }
             catch (Exception)
@@ -126,9 +126,9 @@ namespace belbeNex.Services
                 {
                     // The body must be exactly "true" or "false" (case-insensitive, no surrounding
                     // whitespace); anything else throws and reports Failed.
-                    var responseString = bool.Parse(httpWebStreamReader.ReadToEnd());
+                    var accepted = bool.Parse(httpWebStreamReader.ReadToEnd());
 
-                    OnAcceptTermsAndConditionsCallback(ServerCallbackEnum.Sucessfull, responseString);
+                    OnAcceptTermsAndConditionsCallback(ServerCallbackEnum.Sucessfull, accepted);
                 }
             }
             catch (WebException e)

@@ -83,8 +83,8 @@ namespace belbeNex.Services
                 using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
                 {
                     // A body of "null" yields a null list that is still reported as Sucessfull.
-                    var responseString = JsonConvert.DeserializeObject<List<ApiDevice>>(httpWebStreamReader.ReadToEnd());
-                    OnGetActiveVirtualMetersCallback(ServerCallbackEnum.Sucessfull, responseString);
+                    var devices = JsonConvert.DeserializeObject<List<ApiDevice>>(httpWebStreamReader.ReadToEnd());
+                    OnGetActiveVirtualMetersCallback(ServerCallbackEnum.Sucessfull, devices);
                 }
             }
             catch (WebException e)
@@ -135,8 +135,8 @@ namespace belbeNex.Services
                 using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
                 {
                     // The server answers with the activated device as a single object.
-                    var responseString = JsonConvert.DeserializeObject<ApiDevice>(httpWebStreamReader.ReadToEnd());
-                    OnActiveVirtualMeterCallback(ServerCallbackEnum.Sucessfull, responseString);
+                    var device = JsonConvert.DeserializeObject<ApiDevice>(httpWebStreamReader.ReadToEnd());
+                    OnActiveVirtualMeterCallback(ServerCallbackEnum.Sucessfull, device);
                 }
             }
             catch (WebException e)

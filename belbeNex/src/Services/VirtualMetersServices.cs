@@ -51,8 +51,8 @@ namespace belbeNex.Services
                 using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
                 {
                     // A "null" body gives a null list reported as Sucessfull.
-                    var responseString = JsonConvert.DeserializeObject<List<ApiDevice>>(httpWebStreamReader.ReadToEnd());
-                    OnCallback(ServerCallbackEnum.Sucessfull, responseString);
+                    var devices = JsonConvert.DeserializeObject<List<ApiDevice>>(httpWebStreamReader.ReadToEnd());
+                    OnCallback(ServerCallbackEnum.Sucessfull, devices);
                 }
             }
             catch (WebException e)

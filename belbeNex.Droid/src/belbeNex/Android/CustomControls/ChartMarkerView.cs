@@ -19,7 +19,7 @@ namespace belbeNex.Android.CustomControls
             textView2 = FindViewById<TextView>(Resource.Id.label2TextView);
         }
 
-        public ChartMarkerView (Context p0, int p1) : base (p0, p1)
+        public ChartMarkerView (Context context, int layoutResource) : base (context, layoutResource)
         {
             textView1 = FindViewById<TextView>(Resource.Id.label1TextView);
             textView2 = FindViewById<TextView>(Resource.Id.label2TextView);

@@ -410,8 +410,8 @@ namespace belbeNex.Android.Services
             if (isWifiConnected())
             {
                 var ssid = mWifiManager.ConnectionInfo.SSID.Replace("\"", "");
-                var ssid2 = newWifiConfiguration.Ssid.Replace("\"", "");
-                if (ssid != ssid2)
+                var newSsid = newWifiConfiguration.Ssid.Replace("\"", "");
+                if (ssid != newSsid)
                 {
                     connectToNetworkState = ConnectToNetworkState.ConnectToNetworkWaitForDisconnect;
                     mWifiManager.Disconnect();
@@ -490,11 +490,11 @@ namespace belbeNex.Android.Services
                     if (isWifiConnected())
                     {
                         var ssid = mWifiManager.ConnectionInfo.SSID.Replace("\"", "");
-                        var ssid2 = newWifiConfiguration.Ssid.Replace("\"", "");
+                        var newSsid = newWifiConfiguration.Ssid.Replace("\"", "");
                         global::Android.Util.Log.Info("ixveria", "connected to WiFi: " + ssid);
                         // Connected to another SSID does not end the wait; polling goes on until
                         // the target shows or time runs out.
-                        if (ssid == ssid2)
+                        if (ssid == newSsid)
                         {
                             BindProcessToActiveNetwork();
                             notifyNetworkSettingsCallbacks(ConnectToWiFiResult.ConnectionOk);

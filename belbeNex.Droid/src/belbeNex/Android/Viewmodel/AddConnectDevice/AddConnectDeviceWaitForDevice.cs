@@ -153,14 +153,14 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                 }
             } else if (SetupIxveRiaDeviceService.DeviceSerialNumber.StartsWith("6"))
             {
-                var part2 = int.Parse(SetupIxveRiaDeviceService.DeviceSerialNumber);
+                var serialNumber = int.Parse(SetupIxveRiaDeviceService.DeviceSerialNumber);
 
                 if (SetupIxveRiaDeviceService.DeviceSerialNumber.StartsWith("60"))
                 {
                     // Below the cutoff within each prefix the device gets the long-press video
                     // instead of NFC, for example 6003705 with "60" and 6101335 with "61".
                     // Prefixes "62", "63" and "64" never use NFC.
-                    if (part2 < 6003706)
+                    if (serialNumber < 6003706)
                     {
                         isNfcAvailable = false;
                     }
@@ -168,7 +168,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
 
                 if (SetupIxveRiaDeviceService.DeviceSerialNumber.StartsWith("61"))
                 {
-                    if (part2 < 6101336)
+                    if (serialNumber < 6101336)
                     {
                         isNfcAvailable = false;
                     }

@@ -34,9 +34,9 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
 
             SetContentView(Resource.Layout.AddConnectDeviceManualSerial);
 
-            Button openWifiSettingsButton = FindViewById<Button>(Resource.Id.enterSerialContinueButton);
+            Button continueButton = FindViewById<Button>(Resource.Id.enterSerialContinueButton);
 
-            openWifiSettingsButton.Click += ContinueButton_Click;
+            continueButton.Click += ContinueButton_Click;
 
             serialNumber1TextView = FindViewById<TextView>(Resource.Id.serial_number_1_text);
             serialNumber2TextView = FindViewById<TextView>(Resource.Id.serial_number_2_text);
