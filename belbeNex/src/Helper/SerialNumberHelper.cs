@@ -21,8 +21,7 @@ namespace belbeNex.Helper
                     // "6301900".
                     if (line.StartsWith("AD"))
                     {
-                        var remaningLine = line.Substring(2);
-                        return remaningLine;
+                        return line.Substring(2);
                     }
                 }
             }

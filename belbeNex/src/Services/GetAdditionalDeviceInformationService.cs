@@ -35,8 +35,7 @@ namespace belbeNex.Services
                 request.ContentType = "application/json";
 
                 //Prepare cookies
-                CookieContainer cookieContainer = new CookieContainer();
-                request.CookieContainer = cookieContainer;
+                request.CookieContainer = new CookieContainer();
                 SetCookiesInRequest(request, cookies);
 
                 request.BeginGetResponse(GetDeviceBySerialResponseCallback, request);
@@ -59,8 +58,7 @@ namespace belbeNex.Services
                 request.ContentType = "application/json";
 
                 //Prepare cookies
-                CookieContainer cookieContainer = new CookieContainer();
-                request.CookieContainer = cookieContainer;
+                request.CookieContainer = new CookieContainer();
                 SetCookiesInRequest(request, cookies);
 
                 request.BeginGetResponse(GetAdditionalDeviceInformationCallback, request);
@@ -75,7 +73,7 @@ namespace belbeNex.Services
         {
             try
             {
-                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
+                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult).GetResponseStream()))
                 {
                     var device = JsonConvert.DeserializeObject<ApiDevice>(httpWebStreamReader.ReadToEnd());
 
@@ -113,7 +111,7 @@ namespace belbeNex.Services
         {
             try
             {
-                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
+                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult).GetResponseStream()))
                 {
                     var additionalDeviceInformation = JsonConvert.DeserializeObject<AdditionalDeviceInformation>(httpWebStreamReader.ReadToEnd());
 

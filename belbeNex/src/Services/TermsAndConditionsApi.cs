@@ -62,7 +62,7 @@ namespace belbeNex.Services
             {
                 // AsyncState is the request passed to BeginGetResponse; it is needed to end the
                 // call.
-                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
+                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult).GetResponseStream()))
                 {
                     var termsAndConditionsInfos = JsonConvert.DeserializeObject<TermsAndConditionsInfos>(httpWebStreamReader.ReadToEnd());
 
@@ -122,7 +122,7 @@ namespace belbeNex.Services
         {
             try
             {
-                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
+                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult).GetResponseStream()))
                 {
                     // The body must be exactly "true" or "false" (case-insensitive, no surrounding
                     // whitespace); anything else throws and reports Failed.

@@ -80,7 +80,7 @@ namespace belbeNex.Services
         {
             try
             {
-                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
+                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult).GetResponseStream()))
                 {
                     // A body of "null" yields a null list that is still reported as Sucessfull.
                     var devices = JsonConvert.DeserializeObject<List<ApiDevice>>(httpWebStreamReader.ReadToEnd());
@@ -132,7 +132,7 @@ namespace belbeNex.Services
         {
             try
             {
-                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
+                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult).GetResponseStream()))
                 {
                     // The server answers with the activated device as a single object.
                     var device = JsonConvert.DeserializeObject<ApiDevice>(httpWebStreamReader.ReadToEnd());

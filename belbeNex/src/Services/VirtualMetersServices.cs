@@ -48,7 +48,7 @@ namespace belbeNex.Services
         {
             try
             {
-                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebResponse)((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult)).GetResponseStream()))
+                using (StreamReader httpWebStreamReader = new StreamReader(((HttpWebRequest)asynchronousResult.AsyncState).EndGetResponse(asynchronousResult).GetResponseStream()))
                 {
                     // A "null" body gives a null list reported as Sucessfull.
                     var devices = JsonConvert.DeserializeObject<List<ApiDevice>>(httpWebStreamReader.ReadToEnd());
