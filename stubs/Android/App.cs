@@ -527,10 +527,8 @@ namespace Android.Content
         }
 
         public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
-        public Intent PutExtra(string name, byte[] value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, Java.Lang.Object value) { Extras[name] = value; return this; }
         public string GetStringExtra(string name) => Extras.TryGetValue(name, out var value) ? value as string : null;
-        public byte[] GetByteArrayExtra(string name) => Extras.TryGetValue(name, out var value) ? value as byte[] : null;
         public Java.Lang.Object GetParcelableExtra(string name) => Extras.TryGetValue(name, out var value) ? value as Java.Lang.Object : null;
     }
 

@@ -282,7 +282,6 @@ namespace Android.Nfc
         public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
         public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
         public const string ExtraTag = "android.nfc.extra.TAG";
-        public const string ExtraId = "android.nfc.extra.ID";
 
         private static readonly NfcAdapter adapter = new NfcAdapter();
         private Activity dispatchTo;
@@ -309,7 +308,7 @@ namespace Android.Nfc
                 {
                     return false;
                 }
-                var intent = new Intent(NfcAdapter.ActionTagDiscovered).PutExtra(ExtraTag, tag).PutExtra(ExtraId, tag.Id);
+                var intent = new Intent(NfcAdapter.ActionTagDiscovered).PutExtra(ExtraTag, tag);
                 activity.Pause();
                 activity.OnNewIntent(intent);
                 activity.Resume();
@@ -322,20 +321,14 @@ namespace Android.Nfc
     {
         public const short TnfMimeMedia = 2;
 
-        private readonly short tnf;
-        private readonly byte[] type;
         private readonly byte[] payload;
 
         public NdefRecord(short tnf, byte[] type, byte[] id, byte[] payload)
         {
-            this.tnf = tnf;
-            this.type = type;
             this.payload = payload;
         }
 
         public byte[] GetPayload() => payload;
-
-        public string ToMimeType() => tnf == TnfMimeMedia ? Encoding.ASCII.GetString(type).ToLowerInvariant() : null;
     }
 
     public class NdefMessage : Java.Lang.Object
@@ -358,12 +351,10 @@ namespace Android.Nfc
         public Tag(string serialNumber)
         {
             SerialNumber = serialNumber;
-            Id = BitConverter.GetBytes(serialNumber.GetHashCode());
             Message = new NdefMessage(new[] { new NdefRecord(NdefRecord.TnfMimeMedia, Encoding.ASCII.GetBytes("text/plain"), new byte[0], Encoding.ASCII.GetBytes("device\n0.0.1:" + serialNumber + "\n")) });
         }
 
         public string SerialNumber { get; }
-        public byte[] Id { get; }
         public NdefMessage Message { get; internal set; }
 
         /// <summary>

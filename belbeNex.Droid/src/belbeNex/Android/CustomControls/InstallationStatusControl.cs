@@ -116,8 +116,7 @@ namespace belbeNex.Android.CustomControls
 
         private int ConvertToPixel(double pixelValue)
         {
-            int height = Height;
-            return (int)(pixelValue * height);
+            return (int)(pixelValue * Height);
         }
     }
 }

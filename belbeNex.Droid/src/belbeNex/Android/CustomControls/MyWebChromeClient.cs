@@ -104,8 +104,7 @@ namespace belbeNex.Android.CustomControls
                 {
                     activity.SetTitle(Resource.String.app_name);
                     progressDialog.Dismiss();
-                    string url = webView.Url;
-                    ShowOrHideMenu(url);
+                    ShowOrHideMenu(webView.Url);
                 }
             }
             catch (Exception ex)

@@ -102,9 +102,7 @@ namespace belbeNex.Android.Nfc
             var wifiPayLoad = GenerateNdefWifiPayload(ssid, password);
 
             var record = new NdefRecord(NdefRecord.TnfMimeMedia, Encoding.ASCII.GetBytes(NFC_TOKEN_MIME_TYPE), new byte[] { }, wifiPayLoad);
-            var message = new NdefMessage(new NdefRecord[] { record });
-
-            return message;
+            return new NdefMessage(new NdefRecord[] { record });
         }
 
         /// <summary>

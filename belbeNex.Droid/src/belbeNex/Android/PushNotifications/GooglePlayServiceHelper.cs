@@ -123,8 +123,7 @@ namespace belbeNex.Android.PushNotifications
         }
 
         /// <summary>
-        /// The version code is cast to int. If the package lookup fails, the error is rethrown as a
-        /// general Exception.
+        /// If the package lookup fails, the error is rethrown as a general Exception.
         /// </summary>
         private static int GetAppVersion(Context context)
         {
@@ -132,7 +131,7 @@ namespace belbeNex.Android.PushNotifications
             {
                 PackageInfo packageInfo = context.PackageManager
                         .GetPackageInfo(context.PackageName, 0);
-                return (int)packageInfo.VersionCode;
+                return packageInfo.VersionCode;
             }
             catch (PackageManager.NameNotFoundException e)
             {

@@ -113,9 +113,7 @@ namespace belbeNex.Android.Viewmodel
 				_progressBar.Visibility = ViewStates.Gone;
 			}
 
-			var result = eventArgs.State;
-
-			switch (result)
+			switch (eventArgs.State)
 			{
 				case belbeNex.Enumerations.ServerCallbackEnum.Sucessfull:
 					var userName = _userNameTextView.Text;

@@ -29,8 +29,7 @@ namespace belbeNex.Android.Viewmodel
             _termsAndConditionsApi = new TermsAndConditionsApi();
 
             // reuse the username and pwd from earlier stored creditials           
-            ISharedPreferences sharedpreferences;
-            sharedpreferences = global::Android.App.Application.Context.GetSharedPreferences("IxveRiaPrivate", FileCreationMode.Private);
+            ISharedPreferences sharedpreferences = global::Android.App.Application.Context.GetSharedPreferences("IxveRiaPrivate", FileCreationMode.Private);
             if (sharedpreferences.Contains("UserName") && sharedpreferences.Contains("Pwd"))
             {
                 var userName = sharedpreferences.GetString("UserName", "");

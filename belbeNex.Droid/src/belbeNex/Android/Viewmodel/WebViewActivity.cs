@@ -481,7 +481,7 @@ namespace belbeNex.Android.Viewmodel
                                 {
                                     GoToLastDetailsPage();
                                 });
-            AlertDialog alertDialog = builder.Show();
+            builder.Show();
         }
     }
 }

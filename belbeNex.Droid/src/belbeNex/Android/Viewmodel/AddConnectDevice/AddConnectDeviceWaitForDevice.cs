@@ -302,7 +302,6 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                     foreach (var ndefRecord in ndef.CachedNdefMessage.GetRecords())
                     {
                         var payload = ndefRecord.GetPayload();
-                        var type = ndefRecord.ToMimeType();
 
                         foreach (var t in Encoding.ASCII.GetString(payload).Split('\n'))
                         {
@@ -356,8 +355,6 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                     return;
 
                 var tag = intent.GetParcelableExtra(NfcAdapter.ExtraTag) as Tag;
-                // Read, but not used.
-                var bytes = intent.GetByteArrayExtra(NfcAdapter.ExtraId);
 
                 if (tag == null)
                     return;

@@ -37,13 +37,10 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                 RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Portrait;
             }
 
-            isDeviceRegistredService = new IsDeviceRegistredService(90);
-
             FindViewById<Button>(R.Id.btn_Continue).Click += ContinueButton_Click;
             imageView = FindViewById<ImageView>(R.Id.imageView);
 
-            // Only this instance is started and stopped; it polls for 4 * 60 * 60 = 14400, against
-            // 90 on the shorter wait screen.
+            // It polls for 4 * 60 * 60 = 14400 seconds, against 90 on the shorter wait screen.
             isDeviceRegistredService = new IsDeviceRegistredService(4 * 60 * 60);
             isDeviceRegistredService.Callback += OnRegistrationCallback;
             // Cookies come from the web view so the registration check runs with the same login as
@@ -69,7 +66,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
 
         void RegistrationCallback(ServerCallEventArgs eventArgs)
         {
-            // Nok means not registered yet, so polling starts again with no limit on retries. Any
+            // Failed means not registered yet, so polling starts again with no limit on retries. Any
             // other state is treated as a lost connection.
             if (eventArgs.State == belbeNex.Enumerations.ServerCallbackEnum.Sucessfull)
             {

@@ -54,7 +54,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                 .SetMessage(message)
                 .SetTitle(title)
                 .SetCancelable(true)
-                .SetNeutralButton(Resource.String.ok, new System.EventHandler<DialogClickEventArgs>(AlertBoxCancelClicked))
+                .SetNeutralButton(Resource.String.ok, AlertBoxCancelClicked)
                 .Show();
 
         }
