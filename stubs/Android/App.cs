@@ -696,8 +696,10 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Lollipop = 21,
         LollipopMr1 = 22,
         M = 23,
+        N = 24,
         NMr1 = 25
     }
 

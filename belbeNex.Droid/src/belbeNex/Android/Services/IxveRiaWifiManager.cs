@@ -223,7 +223,7 @@ namespace belbeNex.Android.Services
             {
                 var cm = (ConnectivityManager)mContext.GetSystemService(Context.ConnectivityService);
                 // API 21 and up check each network; older versions query the WiFi type directly.
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     foreach (Network testNetwork in cm.GetAllNetworks())
                     {
@@ -471,10 +471,10 @@ namespace belbeNex.Android.Services
                     }
                 }
 
-                var buildVersion = (int)global::Android.OS.Build.VERSION.SdkInt;
+                var buildVersion = global::Android.OS.Build.VERSION.SdkInt;
 
                 // API level 23 alone is reported as a failure without trying to connect.
-                if (buildVersion >= 23 && buildVersion < 24)
+                if (buildVersion >= BuildVersionCodes.M && buildVersion < BuildVersionCodes.N)
                 {
                     notifyNetworkSettingsCallbacks(ConnectToWiFiResult.ConnectionFailed);
                     return;
@@ -525,7 +525,7 @@ namespace belbeNex.Android.Services
             {
                 // API 22 and below use the older static call; later versions use
                 // BindProcessToNetwork.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt <= 22)
+                if (global::Android.OS.Build.VERSION.SdkInt <= BuildVersionCodes.LollipopMr1)
                 {
                     global::Android.Net.ConnectivityManager.SetProcessDefaultNetwork(null);
                 }
@@ -543,7 +543,7 @@ namespace belbeNex.Android.Services
         {
             try
             {
-                if ((int)global::Android.OS.Build.VERSION.SdkInt <= 22)
+                if (global::Android.OS.Build.VERSION.SdkInt <= BuildVersionCodes.LollipopMr1)
                 {
                     global::Android.Net.ConnectivityManager.SetProcessDefaultNetwork(network);
                 }
