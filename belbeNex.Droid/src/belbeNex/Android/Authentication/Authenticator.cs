@@ -83,7 +83,7 @@ namespace belbeNex.Android.Authentication
         private void AuthComplete(object sender, AuthenticatorCompletedEventArgs e)
         {
             // A failed or incomplete sign-in is reported to the login callback as
-            // ServerNotReachable.
+            // NoConnection.
             if (!e.IsAuthenticated)
             {
                 SendOauthTokenService_Callback(this, new ServerCallEventArgs(belbeNex.Enumerations.ServerCallbackEnum.NoConnection));

@@ -111,8 +111,8 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
 
         private void ContinueWithMobile()
         {
-            // No registration result counts the same as First: both go to the press-button screen.
-            // Any other result goes to the long wait screen.
+            // No registration result counts the same as DeviceRegistrationStartedWaitForAction: both
+            // go to the press-button screen. Any other result goes to the long wait screen.
             if (!SetupIxveRiaDeviceService.StartRegistrationResult.HasValue || SetupIxveRiaDeviceService.StartRegistrationResult.Value == StartRegistrationResult.DeviceRegistrationStartedWaitForAction){
                 Intent nextPage = new Intent(this, typeof(AddConnectDeviceMobilePressButton));
                 StartActivity(nextPage);
