@@ -52,9 +52,8 @@ namespace belbeNex.Android.CustomControls
         /// </summary>
         public override void RefreshContent(Entry e, Highlight highlight)
         {
-            if (e is CustomChartBarEntry)
+            if (e is CustomChartBarEntry customChartBarEntry)
             {
-                CustomChartBarEntry customChartBarEntry = e as CustomChartBarEntry;
                 textView1.Text = customChartBarEntry.Tooltip1;
                 textView2.Text = customChartBarEntry.Tooltip2;
             }
