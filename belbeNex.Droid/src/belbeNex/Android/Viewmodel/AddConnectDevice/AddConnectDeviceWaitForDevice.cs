@@ -260,7 +260,7 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
             imageView.SetImageResource(resource);
         }
 
-        private void InstallationWithoutNfcButtonOnClick(object o, EventArgs eventArgs)
+        private void InstallationWithoutNfcButtonOnClick(object sender, EventArgs eventArgs)
         {
             // Passing false forces the non-NFC image. isNfcProvisioning stays as it was, and that
             // only changes which branch shows the same timeout dialog.
@@ -303,13 +303,13 @@ namespace belbeNex.Android.Viewmodel.AddConnectDevice
                     {
                         var payload = ndefRecord.GetPayload();
 
-                        foreach (var t in Encoding.ASCII.GetString(payload).Split('\n'))
+                        foreach (var line in Encoding.ASCII.GetString(payload).Split('\n'))
                         {
-                            if (t.Contains("0.0.1:"))
+                            if (line.Contains("0.0.1:"))
                             {
                                 // The 6 skips the "0.0.1:" marker itself, leaving the text after
                                 // it.
-                                var serialNumberString = t.Substring(t.IndexOf("0.0.1:") + 6);
+                                var serialNumberString = line.Substring(line.IndexOf("0.0.1:") + 6);
 
                                 if (serialNumberString != SetupIxveRiaDeviceService.DeviceSerialNumber.Split('-')[0])
                                 {
