@@ -30,13 +30,7 @@ namespace belbeNex.Services
         {
             try
             {
-                var request = WebRequest.CreateHttp(new Uri(ConnectionsUrls.GetUrlForDeviceBySerial(serialNumber)));
-                request.Method = "GET";
-                request.ContentType = "application/json";
-
-                //Prepare cookies
-                request.CookieContainer = new CookieContainer();
-                SetCookiesInRequest(request, cookies);
+                var request = PortalRequest.Create("GET", ConnectionsUrls.GetUrlForDeviceBySerial(serialNumber), cookies, null);
 
                 request.BeginGetResponse(GetDeviceBySerialResponseCallback, request);
             }
@@ -53,13 +47,7 @@ namespace belbeNex.Services
         {
             try
             {
-                var request = WebRequest.CreateHttp(new Uri(ConnectionsUrls.GetUrlForAdditionalDeviceInformation(deviceId)));
-                request.Method = "GET";
-                request.ContentType = "application/json";
-
-                //Prepare cookies
-                request.CookieContainer = new CookieContainer();
-                SetCookiesInRequest(request, cookies);
+                var request = PortalRequest.Create("GET", ConnectionsUrls.GetUrlForAdditionalDeviceInformation(deviceId), cookies, null);
 
                 request.BeginGetResponse(GetAdditionalDeviceInformationCallback, request);
             }
